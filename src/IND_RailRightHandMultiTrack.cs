@@ -38,8 +38,7 @@ namespace Subassembly
                 else
                 {
                     // When the library exists but the template is not beside the host, the library
-                    // is kept as it is and the method lookup is skipped entirely.
-                    return;
+                    // is kept as it is and its methods are bound below as on every other path.
                 }
             }
             if (needCompile)

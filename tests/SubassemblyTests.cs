@@ -74,6 +74,10 @@ namespace Subassembly.Tests
             File.SetLastWriteTime(Template, new DateTime(2002, 1, 1));
             AssertCallsServed(Start());
             Assert.NotEqual(kept, File.GetLastWriteTime(Library));
+
+            // With no template beside the host, the library there still serves the calls.
+            File.Delete(Template);
+            AssertCallsServed(Start());
         }
 
         [Fact]
