@@ -74,8 +74,8 @@ namespace Subassembly
             {
             	//Load Dll File into code domain;
                 Assembly loadedAssembly = Assembly.LoadFrom(dllFile);
-                // Passing true makes a missing type throw, and the catch below absorbs it, leaving
-                // every method handle unset.
+                // Passing true makes a missing type throw, and the catch below passes it on as the
+                // cause of the failed load.
                 Type classType = loadedAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.IND_RailRightHandMultiTrack",true);
                 _DrawMethod = classType.GetMethod("Draw");
                 _GetLogicalNamesMethod = classType.GetMethod("GetLogicalNames");
@@ -85,7 +85,8 @@ namespace Subassembly
                 // static.
                 _subassemblyProxy = Activator.CreateInstance(classType);
 
-            } catch (Exception){ 
+            } catch (Exception ex){ 
+                throw new ApplicationException("Failed to load proxy assembly!", ex);
             }
             
         }
