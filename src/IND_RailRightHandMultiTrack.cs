@@ -21,8 +21,8 @@ namespace Subassembly
             string _ProxyAssembly = Path.Combine(thisExecutingFolder, "a41ff76f3b13482d8b45c762cbc1e22f_Proxy.dll");
             // The template is looked for beside the host executable, while the library is written
             // beside this assembly.
-            string autocadFolder = Path.GetDirectoryName(Application.ExecutablePath);
-            string _ProxyTemplate = Path.Combine(autocadFolder, "ProxyDllTemplate.tpl");
+            string hostFolder = Path.GetDirectoryName(Application.ExecutablePath);
+            string _ProxyTemplate = Path.Combine(hostFolder, "ProxyDllTemplate.tpl");
             bool needCompile = false;
             if (!File.Exists(_ProxyAssembly)) needCompile = true;
             else
