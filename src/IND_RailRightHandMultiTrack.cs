@@ -9,11 +9,11 @@ namespace Subassembly
 
     internal class IND_RailRightHandMultiTrack
     {
-        static private object _subassemblyProxy = (object)null;
-        private static System.Reflection.MethodInfo _DrawMethod = (System.Reflection.MethodInfo)null;
-        private static System.Reflection.MethodInfo _GetLogicalNamesMethod = (System.Reflection.MethodInfo)null;
-        private static System.Reflection.MethodInfo _GetInputParametersMethod = (System.Reflection.MethodInfo)null;
-        private static System.Reflection.MethodInfo _GetOutputParametersMethod = (System.Reflection.MethodInfo)null;
+        static private object _subassemblyProxy = null;
+        private static MethodInfo _DrawMethod = null;
+        private static MethodInfo _GetLogicalNamesMethod = null;
+        private static MethodInfo _GetInputParametersMethod = null;
+        private static MethodInfo _GetOutputParametersMethod = null;
          
         static IND_RailRightHandMultiTrack()
         {
