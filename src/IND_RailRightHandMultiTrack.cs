@@ -93,10 +93,8 @@ namespace Subassembly
 
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
         {
-            // 1.CompilerParameters
             CompilerParameters cp = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
             cp.GenerateExecutable = false;
-            //2.CSharpCodePrivoder
             using (CSharpCodeProvider objCSharpCodePrivoder = new CSharpCodeProvider())
             {
                 CompilerResults cr = objCSharpCodePrivoder.CompileAssemblyFromSource(cp, new string[] { sourceCodes });
