@@ -95,9 +95,9 @@ namespace Subassembly
         {
             CompilerParameters cp = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
             cp.GenerateExecutable = false;
-            using (CSharpCodeProvider objCSharpCodePrivoder = new CSharpCodeProvider())
+            using (CSharpCodeProvider codeProvider = new CSharpCodeProvider())
             {
-                CompilerResults cr = objCSharpCodePrivoder.CompileAssemblyFromSource(cp, new string[] { sourceCodes });
+                CompilerResults cr = codeProvider.CompileAssemblyFromSource(cp, new string[] { sourceCodes });
                 if (cr.Errors.HasErrors)
                 {
                     throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
